@@ -88,6 +88,10 @@ namespace RenlaNia
             {
 				throw new RenlaNia.Exceptions.BadConfigException("Unable to locate Config file: "+e.Message);
 			}
+            catch (XmlException)
+            {
+				throw new RenlaNia.Exceptions.BadConfigException("Invalid format for Config file");
+			}
 			try
             {
 				this.config.Load(reader);
