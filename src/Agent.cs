@@ -181,7 +181,7 @@ namespace RenlaNia
         private XmlDocument responseDocument = null;
 
         private bool strictCert = true;
-        private ICertificatePolicy defaultCert = ServicePointManager.CertificatePolicy;
+        private static ICertificatePolicy defaultCert = ServicePointManager.CertificatePolicy;
 
         public Agent()
         {
@@ -284,7 +284,7 @@ namespace RenlaNia
 
 			// Remove HTTP headers and any stray characters
 			int x = result.IndexOf("<?xml");
-			String xmlResult = result.Substring(x);
+			String xmlResult = x < 0 ? result : result.Substring(x);
 
 			// Log the response
 			responseDocument = new XmlDocument();

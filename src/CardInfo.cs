@@ -94,6 +94,7 @@ namespace RenlaNia
 				// read up to ptr lines and drop
 				line = reader.ReadLine();
 			}
+			reader.Close();
             char[] delimiter = { (char)0x00 };
             string[] lineArray = line.Split(delimiter, 4);
 
@@ -167,12 +168,14 @@ namespace RenlaNia
 					int offset = this.getOffset(bindata);
 					if (offset == 0) 
                     {
+						fileStream.Close();
 						throw new RenlaNia.Exceptions.BinNumberNotInRangeException("Bin number not in range");
 					}
 					ptrOffset = ptrOffset+(offset*16);
 				}
 			}
 
+			fileStream.Close();
 			return bindata.getDetails();
 		}
 	

@@ -90,6 +90,7 @@ namespace RenlaNia
 			}
             catch (XmlException)
             {
+				reader.Close();
 				throw new RenlaNia.Exceptions.BadConfigException("Invalid format for Config file");
 			}
 			try
@@ -99,6 +100,10 @@ namespace RenlaNia
             catch (XmlException)
             {
 				throw new RenlaNia.Exceptions.BadConfigException("Invalid format for Config file");
+			}
+            finally
+            {
+				reader.Close();
 			}
 			this.root = (XmlElement)this.config.GetElementsByTagName("Configuration")[0];
 			if (this.root == null) 

@@ -104,6 +104,9 @@ namespace RenlaNia.Tests
             Assert.False(lenient.CheckValidationResult(null, null, null, unchecked((int)0x800B010B)));
             agent.setStrictCertificatePolicy(true);
             Assert.Same(before, ServicePointManager.CertificatePolicy);
+            agent.setStrictCertificatePolicy(false);
+            new Agent().setStrictCertificatePolicy(true);
+            Assert.Same(before, ServicePointManager.CertificatePolicy);
         }
 #pragma warning restore 618
     }

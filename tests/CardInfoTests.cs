@@ -14,6 +14,8 @@ namespace RenlaNia.Tests
             CardInfo info = new CardInfo(DATA);
             info.setCardNumber(cardNumber);
             Assert.True(info.locateCardDetails());
+            closed("CardInfo1.bin");
+            closed("CardInfo2.bin");
             return info;
         }
 
@@ -56,6 +58,12 @@ namespace RenlaNia.Tests
             CardInfo info = new CardInfo(DATA);
             info.setCardNumber("6011000000000004");
             Assert.False(info.locateCardDetails());
+            closed("CardInfo1.bin");
+        }
+
+        private static void closed(string file)
+        {
+            File.Open(DATA + file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         }
 
         [Fact]
