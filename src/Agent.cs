@@ -97,7 +97,7 @@ namespace RenlaNia
                     HttpStatusCode statusCode = response.StatusCode;
                     try
                     {
-                        log.log(((int)statusCode) == 200 ? Log.NORMAL : Log.QUIET, "Received HTTP response " + (int)statusCode + " (" + response.StatusCode.ToString() + ")", true, false);
+                        log.log(statusCode == HttpStatusCode.OK ? Log.NORMAL : Log.QUIET, "Received HTTP response " + (int)statusCode + " (" + response.StatusCode.ToString() + ")", true, false);
                     }
                     catch (Exception e)
                     {
@@ -125,7 +125,7 @@ namespace RenlaNia
                     finally
                     {
                         if (readStream != null)
-                            ((IDisposable)readStream).Dispose();
+                            readStream.Dispose();
                     }
                 }
                 catch (Exception e)

@@ -95,7 +95,7 @@ namespace RenlaNia
 				line = reader.ReadLine();
 			}
 			reader.Close();
-            char[] delimiter = { (char)0x00 };
+            char[] delimiter = { '\0' };
             string[] lineArray = line.Split(delimiter, 4);
 
             cardDetails  = new CardDetails();
@@ -154,7 +154,7 @@ namespace RenlaNia
 				int binStart = bindata.getRange();
 
 				// Go through the number of bins in the range
-				for (int i=0, I = Convert.ToInt32(bindata.getLength()); i < I; i++) 
+				for (int i=0, I = bindata.getLength(); i < I; i++) 
                 {
 					int bin = binStart + i;
 					if (bin == cardBin) 
@@ -183,8 +183,8 @@ namespace RenlaNia
         {
 			int cardPrefix = Convert.ToInt32(cardNumber.Substring(0,6));
 			int binStart = binData.getRange();
-			int left = Convert.ToInt32(binData.getLeft());
-			int right = Convert.ToInt32(binData.getRight());
+			int left = binData.getLeft();
+			int right = binData.getRight();
 			if (cardPrefix >= binStart) 
             {
 				return right;
