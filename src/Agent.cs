@@ -241,7 +241,7 @@ namespace RenlaNia
 				throw new RenlaNia.Exceptions.BadConfigException("No Config file set");
 			}
 
-            config.Logger.log(2, "About to send request to " + config.getHost() + ":");
+            config.Logger.log(Log.NORMAL, "About to send request to " + config.getHost() + ":");
 
 			String merchantref = doc.get("Request.Transaction.TxnDetails.merchantreference");
 			if (merchantref != "") 
@@ -275,7 +275,7 @@ namespace RenlaNia
                 }
                 if (remitter.ErrMsg != "")
                 {
-                    config.Logger.log(5, "Remitter returned error: " + remitter.ErrMsg);
+                    config.Logger.log(Log.DEBUG, "Remitter returned error: " + remitter.ErrMsg);
                     throw new RenlaNia.Exceptions.ConnectionException("There was an error connecting: " + remitter.ErrMsg);
                 }
                 
