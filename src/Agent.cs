@@ -69,7 +69,6 @@ namespace RenlaNia
 
                     
                     Stream writeStream = null;
-                    StreamWriter myStreamWriter = null;
                     try
                     {
                         log.log(Log.DEBUG, "Trying to get StreamWriter...");           
@@ -81,10 +80,6 @@ namespace RenlaNia
                     {
                         errMessage = e.Message;
                         log.log(Log.QUIET, "Got exception during request: " + e.Message);
-                        if (myStreamWriter != null)
-                        {
-                            myStreamWriter.Close();
-                        }
                         if (writeStream != null)
                         {
                             writeStream.Close();

@@ -183,14 +183,12 @@ namespace RenlaNia
         {
 			int cardPrefix = Convert.ToInt32(cardNumber.Substring(0,6));
 			int binStart = binData.getRange();
-			int left = binData.getLeft();
-			int right = binData.getRight();
 			if (cardPrefix >= binStart) 
             {
-				return right;
+				return binData.getRight();
 			}
             
-			return left;
+			return binData.getLeft();
 		}
 
 		private BinData splitBinData(byte[] data)
