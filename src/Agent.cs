@@ -176,7 +176,7 @@ namespace RenlaNia
         private XmlDocument responseDocument = null;
 
         private bool strictCert = true;
-        private static ICertificatePolicy defaultCert = ServicePointManager.CertificatePolicy;
+        private static ICertificatePolicy defaultCertificatePolicy = ServicePointManager.CertificatePolicy;
 
         public Agent()
         {
@@ -299,7 +299,7 @@ namespace RenlaNia
             strictCert = isStrict;
             if (isStrict)
             {
-                ServicePointManager.CertificatePolicy = defaultCert;
+                ServicePointManager.CertificatePolicy = defaultCertificatePolicy;
             }
             else
             {
